@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using RestSharp;
 
 namespace NorsaVo {
     public static partial class NorsaVoHandler {
