@@ -13,10 +13,13 @@ namespace NorsaVo {
             /// Validates the token (either specified or provided at auth) without scope check.
             /// </summary>
             /// <param name="token">The MyDorvolia token. Leave null if using the one provided at auth.</param>
-            public Task<ValidateTokenResponse> ValidateTokenAsync(string token = null) {
+            public async Task<ValidateTokenResponse> ValidateTokenAsync(string token = null) {
                 // A null token falls back to the one from Init; an empty string is sent as is.
                 var body = new ValidateTokenBody(token ?? _accessToken);
-                return PostAsync<ValidateTokenResponse>(ValidateTokenResource, body);
+                var response = await PostAsync<ValidateTokenResponse>(ValidateTokenResource, body).ConfigureAwait(false);
+                // An active token's account reference goes with every later analytics event.
+                if (response?.data?.is_active == true) _dorvoliaUserId = response.data.mynacon_id;
+                return response;
             }
             
             /// <summary>

@@ -25,29 +25,22 @@ namespace NorsaVo {
             /// <summary>
             /// Creates a new address for the logged in user.
             /// </summary>
-            public Task<AddressesResponse> CreateAddress() {
-                // The body is a fresh AddressData with default values; no caller data reaches the
-                // request.
-                var body = new AddressData();
-
-                return PostAsync<AddressesResponse>(AddressResource, body);
+            public Task<AddressesResponse> CreateAddress(AddressData address) {
+                return PostAsync<AddressesResponse>(AddressResource, address);
             }
             
             /// <summary>
             /// Updates the logged in user's addresses.
             /// </summary>
-            public Task<BoolResponse> UpdateAddress() {
-                var body = new AddressData();
-
-                return PutAsync<BoolResponse>(AddressResource, body);
+            public Task<BoolResponse> UpdateAddress(AddressData address) {
+                return PutAsync<BoolResponse>(AddressResource, address);
             }
             
             /// <summary>
             /// Deletes an address for the logged in user.
             /// </summary>
-            public Task<BoolResponse> DeleteAddress() {
-                // The default struct sends address_id 0.
-                return DeleteAsync<BoolResponse>(AddressResource, new DeleteAddressBody());
+            public Task<BoolResponse> DeleteAddress(int addressId) {
+                return DeleteAsync<BoolResponse>(AddressResource, new DeleteAddressBody(addressId));
             }
             
             public struct DeleteAddressBody {
@@ -210,14 +203,13 @@ namespace NorsaVo {
             /// <param name="confirmToken">email validation token sent by Dorvolia</param>
             /// <returns>User MyDorvolia token</returns>
             public Task<StringResponse> ValidateUser(string email, string confirmToken) {
+                CheckInitialized();
                 // Email and token go as request parameters rather than a JSON body.
                 var request = CreateRequest(ValidateUserResource);
                 
                 request.AddParameter("email", email);
                 request.AddParameter("confirm", confirmToken);
                 
-                // Calls the client directly, so CheckInitialized is skipped and an uninitialized
-                // client throws a null reference instead.
                 return _restClient.PutAsync<StringResponse>(request);
             }
 
@@ -403,9 +395,10 @@ namespace NorsaVo {
 
             /// <summary>
             /// Query parameter rather than JSON body, since GET requests carry no body here; calls
-            /// the client directly, so CheckInitialized is skipped.
+            /// the client directly after CheckInitialized.
             /// </summary>
             public Task<BoolResponse> IsEmailAvailable(string email) {
+                CheckInitialized();
                 var request = CreateRequest(EmailCheckResource);
                 
                 request.AddParameter("email", email);
@@ -417,6 +410,7 @@ namespace NorsaVo {
             /// Same pattern as IsEmailAvailable, with the username as parameter.
             /// </summary>
             public Task<BoolResponse> IsUsernameAvailable(string username) {
+                CheckInitialized();
                 var request = CreateRequest(UsernameCheckResource);
                 
                 request.AddParameter("username", username);
@@ -428,6 +422,7 @@ namespace NorsaVo {
             /// Checks by email alone, so it can run before the user has any token.
             /// </summary>
             public Task<BoolResponse> IsAccountConfirmed(string email) {
+                CheckInitialized();
                 var request = CreateRequest(VerifiedAccountCheckResource);
                 
                 request.AddParameter("email", email);

@@ -78,6 +78,15 @@ public class JobTests : IClassFixture<StandIn> {
     }
 
     [Fact]
+    public async Task EventsCarryTheAccountOfTheValidatedToken() {
+        var reference = (await Auth.ValidateTokenAsync()).data.mynacon_id;
+
+        await Analytics.SendEventAsync("RESUME");
+
+        Assert.Equal(reference, (string)LastMessage()["DORVOLIA_USER_ID"]);
+    }
+
+    [Fact]
     public async Task AccountsAreConfirmedWithTheirConfirmToken() {
         var created = await User.CreateUser("ada@example.test", "ada", "10/12/1990", "GB", "en", true, "P@ss1");
         Assert.True(created.success);
@@ -146,11 +155,18 @@ public class JobTests : IClassFixture<StandIn> {
     }
 
     [Fact]
-    public async Task CreatedAddressesAreListed() {
-        var created = await User.CreateAddress();
+    public async Task AddressesAreCreatedUpdatedAndDeleted() {
+        var address = new UserHandler.AddressData { libelle = "Home", city = "Lyon", street = new[] { "1 rue Neuve" }, country_id = "FR" };
+        var created = (await User.CreateAddress(address)).data.Single(a => a.libelle == "Home");
 
-        Assert.Equal(created.data.Length, (await User.GetAddresses()).data.Length);
-        Assert.NotEmpty(created.data);
+        Assert.Equal("1 rue Neuve", (await User.GetAddresses()).data.Single(a => a.address_id == created.address_id).street[0]);
+
+        created.city = "Paris";
+        Assert.True((await User.UpdateAddress(created)).data);
+        Assert.Equal("Paris", (await User.GetAddresses()).data.Single(a => a.address_id == created.address_id).city);
+
+        Assert.True((await User.DeleteAddress(created.address_id)).data);
+        Assert.DoesNotContain((await User.GetAddresses()).data, a => a.address_id == created.address_id);
     }
 
     [Fact]
