@@ -130,19 +130,19 @@ namespace NorsaVoServer {
         /// </summary>
         private static Session? SessionOf(string? token) {
             if (string.IsNullOrEmpty(token)) return null;
-            if (!Sessions.TryGetValue(token, out var session)) {
+            if (!Sessions.ContainsKey(token)) {
                 var account = new Account();
                 Accounts.Add(account);
-                Sessions[token] = session = new Session(account, DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+                Issue(account, token);
             }
-            return session;
+            return Sessions[token];
         }
 
         /// <summary>
-        /// A new access token for the account.
+        /// Opens a session of the account under the token given, or a new one.
         /// </summary>
-        private static string Issue(Account account) {
-            var token = NewToken();
+        private static string Issue(Account account, string? token = null) {
+            token ??= NewToken();
             Sessions[token] = new Session(account, DateTimeOffset.UtcNow.ToUnixTimeSeconds());
             return token;
         }
