@@ -55,7 +55,7 @@ namespace NorsaVo {
             if (member.GetCustomAttribute<JsonPropertyTypeAsNameAttribute>() != null) {
                 // For a T[] field with T = LevelEnd the JSON key becomes "LevelEnd", not the field
                 // name; a non-array keeps its own type name.
-                property.PropertyName = (property.PropertyType.GetElementType() as Type ?? property.PropertyType).Name;
+                property.PropertyName = (property.PropertyType.GetElementType() ?? property.PropertyType).Name;
             }
             
             return property;
